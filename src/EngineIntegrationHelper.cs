@@ -222,7 +222,7 @@ namespace Briteza.Pdm.EngineIntegration
             String strExePath;
             if (_b64Bit)
             {
-                strExePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), @"x64\Briteza.Pdm.ExeIntegration_64.exe");
+                strExePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "x64", "Briteza.Pdm.ExeIntegration_64.exe");
             }
             else
             {
