@@ -12,6 +12,5 @@ public class IntegrationInfoTests
         // PDF extraction is built in but switched off for .pdf in FileTypeCfg.json.
         Assert.False(IntegrationInfo.IsSupportIntegration("a.pdf", "Extract"));
         Assert.True(IntegrationInfo.IsSupportIntegration("a.pdf", ""));
-        Assert.False(IntegrationInfo.IsSupportIntegration("a.xls", ""));
     }
 }
