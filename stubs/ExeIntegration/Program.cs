@@ -72,6 +72,15 @@ namespace Briteza.Pdm.ExeIntegration
             return _lstRule.Where(rule => rule.GetPropVal("LocationType") == _strLocType);
         }
 
+        /// <summary>
+        /// The label and the node's value of each rule whose property the node defines.
+        /// </summary>
+        private static IEnumerable<(String, String)> Values(BritezaGraphNode _node, IEnumerable<BritezaObject> _lstRule)
+        {
+            return _lstRule.Where(rule => Target(_node, rule)?.IsPropDefine(rule.GetPropVal("matchprop")) == true)
+                .Select(rule => (rule.GetPropVal("label"), Target(_node, rule).GetPropVal(rule.GetPropVal("matchprop"))));
+        }
+
         private static BritezaGraphNode NewNode()
         {
             return new BritezaGraphNode { entity = new BritezaObject(), relation = new BritezaLink() };
@@ -124,16 +133,15 @@ namespace Briteza.Pdm.ExeIntegration
                 TextDrawing drawing = TextDrawing.Load(kvp.Key);
                 foreach (BritezaGraphNode node in kvp.Value)
                 {
-                    foreach (BritezaObject rule in At(_lstRule, "0").Where(rule => Target(node, rule)?.IsPropDefine(rule.GetPropVal("matchprop")) == true))
+                    foreach ((String strLabel, String strVal) in Values(node, At(_lstRule, "0")))
                     {
-                        drawing.Title[rule.GetPropVal("label")] = Target(node, rule).GetPropVal(rule.GetPropVal("matchprop"));
+                        drawing.Title[strLabel] = strVal;
                     }
                     for (Int32 i = 0; i < Math.Min(node.children.Count, drawing.Rows.Count); i++)
                     {
-                        BritezaGraphNode child = node.children[i];
-                        foreach (BritezaObject rule in At(_lstRule, "1").Where(rule => Target(child, rule)?.IsPropDefine(rule.GetPropVal("matchprop")) == true))
+                        foreach ((String strLabel, String strVal) in Values(node.children[i], At(_lstRule, "1")))
                         {
-                            drawing.SetCell(i, rule.GetPropVal("label"), Target(child, rule).GetPropVal(rule.GetPropVal("matchprop")));
+                            drawing.SetCell(i, strLabel, strVal);
                         }
                     }
                 }
