@@ -478,9 +478,7 @@ public static class BomIntegration
                 {
                     nId++;
                     entity.relation.lId = nId;                    
-                    // The type set here is overwritten later by _RecursionSetClassType for every
-                    // node reachable from a root.
-                    entity.entity.type = "PdmPartPartLink";
+                    entity.relation.lType = "PdmPartPartLink";
                 }
             }
         }

@@ -37,16 +37,6 @@ namespace Briteza.Pdm.EngineIntegration
 
             //获得模型文件的雷发属性，绘图模型关系要将模型关联上相应的绘图
             WebPersistenceMgr webPersistenceMgr = new WebPersistenceMgr((BritezaObject)null);
-            // The extraction settings are chosen from the first model's file extension only, so
-            // every drawing gets the property rules for that one file type.
-            string strFullPath = _lstJnodeModel[0].entity.GetPropVal("*fullpath*");
-            IList<BritezaObject> listModelAttach = new List<BritezaObject>();
-            if (!string.IsNullOrWhiteSpace(strFullPath))
-            {
-                // Without a full path the list stays empty and no properties are copied, though
-                // drawings are still linked.
-                listModelAttach = SingleFileExtractCfg.GetInstance().GetExtractCfg(FileHelper.GetFileRealExtention(strFullPath), "Pdm3DDocumentRev");
-            }
             //根据文件名称，将图纸和模型进行绑定
             foreach (BritezaGraphNode jnodeDwg in _lstJnodeDraw)
             {
@@ -65,6 +55,16 @@ namespace Briteza.Pdm.EngineIntegration
                         jModelCloneNode.relation = new BritezaLink();
                         jModelCloneNode.relation.lType = "Pdm3DDocumentRevModelDrawing";
                         jnodeDwg.AddChildNode(jModelCloneNode);
+
+                        // The extraction settings follow the linked model's own file extension.
+                        string strFullPath = dicModel[_strDrawModelMatch].entity.GetPropVal("*fullpath*");
+                        IList<BritezaObject> listModelAttach = new List<BritezaObject>();
+                        if (!string.IsNullOrWhiteSpace(strFullPath))
+                        {
+                            // Without a full path the list stays empty and no properties are copied, though
+                            // drawings are still linked.
+                            listModelAttach = SingleFileExtractCfg.GetInstance().GetExtractCfg(FileHelper.GetFileRealExtention(strFullPath), "Pdm3DDocumentRev");
+                        }
 
                         //模型的属性‘文件描述’，按照配置文件拷贝到图纸属性中
                         _ReAttachProp(jnodeDwg, jModelCloneNode, listModelAttach);

@@ -42,6 +42,17 @@ public class BomIntegrationTests
     }
 
     [Fact]
+    public void PartBomDuplicateDrawingsKeepPartType()
+    {
+        var lstTree = ExtractSamples("PlmPart");
+        lstTree.Add(DrawingIntegration.Extract_SameExt(new[] { DrawingIntegrationTests.CopySample("JS-110.dwg") }, "PlmPart")[0]);
+
+        BomIntegration.GeneralPartBomFromExtractInfo(lstTree, out var dicSame, out _);
+
+        Assert.All(Assert.Single(dicSame).Value, n => Assert.Equal(("PlmPart", "PdmPartPartLink"), (n.entity.type, n.relation.lType)));
+    }
+
+    [Fact]
     public void DocBomKeepsInputDrawingsAndFoldsDuplicates()
     {
         var lstTree = ExtractSamples("PdmDocumentRev");
@@ -84,7 +95,8 @@ public class BomIntegrationTests
         var drawing = Node("*3DMatch2D*=js-110");
         var other = Node("*3DMatch2D*=JS-120");
 
-        new DrawingModelConnecter().ConnectDrawAndModel(new[] { model }, new[] { drawing, other });
+        // The first model has no full path: the rules follow each linked model's own file.
+        new DrawingModelConnecter().ConnectDrawAndModel(new[] { Node("*3DMatchVaule*=JS-130"), model }, new[] { drawing, other });
 
         var child = Assert.Single(drawing.children);
         Assert.NotSame(model.entity, child.entity);
