@@ -466,19 +466,18 @@ public static class BomIntegration
         // Temporary unique ids are set across all trees before building, and they are reset to 0
         // once building is done.
         int nId = 0;
-        foreach (var graph in _lstNodeDrawingInfo)
+        foreach (var nodeDrawing in _lstNodeDrawingInfo)
         {
-            var entitys = graph.GetAllNodes();
-            foreach (var entity in entitys)
+            foreach (var node in nodeDrawing.GetAllNodes())
             {
                 nId++;
-                entity.entity.id = nId;
-                entity.entity.type = "PlmPart"; 
-                if(entity.relation != null)
+                node.entity.id = nId;
+                node.entity.type = "PlmPart"; 
+                if(node.relation != null)
                 {
                     nId++;
-                    entity.relation.lId = nId;                    
-                    entity.relation.lType = "PdmPartPartLink";
+                    node.relation.lId = nId;                    
+                    node.relation.lType = "PdmPartPartLink";
                 }
             }
         }
@@ -557,7 +556,7 @@ public static class BomIntegration
         //找到第一层部件节点
         for (int i = 0; i < nCount; i++)
         {
-            bool bExitSame = false;
+            bool bExistSame = false;
             var curr = _lstNodeDrawingInfo[i];
             for (int j = 0; j < nCount; j++)
             {
@@ -572,18 +571,18 @@ public static class BomIntegration
                         string strDesCompare = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(strDes), FileHelper.GetFileRealName(strDes)));
                         if (strSrcCompare.Equals(strDesCompare, StringComparison.CurrentCultureIgnoreCase))
                         {
-                            bExitSame = true;
+                            bExistSame = true;
                             break;
                         }
                     }
-                    if (bExitSame)
+                    if (bExistSame)
                     {
                         break;
                     }
                 }
             }
 
-            if (!bExitSame)
+            if (!bExistSame)
             {
                 graphBOMWithOutSame.roots.Add(curr);
             }
