@@ -36,28 +36,28 @@ namespace Briteza.Pdm.EngineIntegration
             }
 
             //获得模型文件的雷发属性，绘图模型关系要将模型关联上相应的绘图
-            WebPersistenceMgr webPersistenceMgr = new WebPersistenceMgr((BritezaObject)null);
+            WebPersistenceMgr webPersistenceMgr = new WebPersistenceMgr(null);
             //根据文件名称，将图纸和模型进行绑定
             foreach (BritezaGraphNode jnodeDwg in _lstJnodeDraw)
             {
                 if (jnodeDwg.entity.IsPropDefine("*3DMatch2D*"))
                 {
                     //设计文档通过属性记录关联的三维模型文档，查找图纸关联的三维模型文档，通过属性导航到
-                    string _strDrawModelMatch = jnodeDwg.entity.GetPropVal("*3DMatch2D*").ToLower();
+                    string strDrawModelMatch = jnodeDwg.entity.GetPropVal("*3DMatch2D*").ToLower();
                     // The drawing value is lower-cased too, so the comparison matches the way the
                     // dictionary keys were built.
-                    if (dicModel.ContainsKey(_strDrawModelMatch))
+                    if (dicModel.ContainsKey(strDrawModelMatch))
                     {
                         BritezaGraphNode jModelCloneNode = new BritezaGraphNode();
                         // A new node wraps a new object built from the model entity, and that node
                         // is attached under the drawing with the model-drawing link type.
-                        jModelCloneNode.entity = new BritezaObject(dicModel[_strDrawModelMatch].entity);
+                        jModelCloneNode.entity = new BritezaObject(dicModel[strDrawModelMatch].entity);
                         jModelCloneNode.relation = new BritezaLink();
                         jModelCloneNode.relation.lType = "Pdm3DDocumentRevModelDrawing";
                         jnodeDwg.AddChildNode(jModelCloneNode);
 
                         // The extraction settings follow the linked model's own file extension.
-                        string strFullPath = dicModel[_strDrawModelMatch].entity.GetPropVal("*fullpath*");
+                        string strFullPath = dicModel[strDrawModelMatch].entity.GetPropVal("*fullpath*");
                         IList<BritezaObject> listModelAttach = new List<BritezaObject>();
                         if (!string.IsNullOrWhiteSpace(strFullPath))
                         {
