@@ -242,23 +242,23 @@ namespace Briteza.Pdm.EngineIntegration
             startInfo.Arguments = "\"" + strTmpPath + "\"";
 
             //第二步：定义输入输出进程
-            Process o = new Process();
-            o.StartInfo = startInfo;
+            Process process = new Process();
+            process.StartInfo = startInfo;
             // Redirecting output needs UseShellExecute off. CreateNoWindow keeps a console from
             // appearing.
-            o.StartInfo.UseShellExecute = false;
-            o.StartInfo.RedirectStandardInput = true;
-            o.StartInfo.RedirectStandardOutput = true;
-            o.StartInfo.CreateNoWindow = true;
+            process.StartInfo.UseShellExecute = false;
+            process.StartInfo.RedirectStandardInput = true;
+            process.StartInfo.RedirectStandardOutput = true;
+            process.StartInfo.CreateNoWindow = true;
 
             //第三步：启动
-            o.Start();
+            process.Start();
 
             //第四步：捕获控制台输出，从该信息中分析集成结果
             String strReturn = "";
             // The output is read as UTF-8 until end of stream. This blocks until the child closes
             // stdout, which in practice means until it exits.
-            using (StreamReader strOutput = new StreamReader(o.StandardOutput.BaseStream, Encoding.UTF8))
+            using (StreamReader strOutput = new StreamReader(process.StandardOutput.BaseStream, Encoding.UTF8))
             {
                 string strOutputLine = strOutput.ReadLine();
 
@@ -278,10 +278,10 @@ namespace Briteza.Pdm.EngineIntegration
             }
 
             //第五步：退出进程，清理资源
-            o.StandardInput.Flush();
+            process.StandardInput.Flush();
             // Close releases the handle without waiting for exit or reading an exit code. Success
             // is judged only from the output text.
-            o.Close();
+            process.Close();
 
             // On empty output the parameter file is kept and its path is put in the message so the
             // input can be inspected. It is deleted only after some output has been received.
