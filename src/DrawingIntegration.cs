@@ -51,9 +51,7 @@ public static class DrawingIntegration
 
         var lstWriteInfo = helper.FileExtract(_lstPathFile, lstObj);
         bool bTempName = lstObj.Any(objCfg => objCfg.GetPropVal("matchprop").Equals(strTempName, StringComparison.CurrentCultureIgnoreCase));
-        // A non-short-circuit & is used, but both operands are plain bools, so the result matches
-        // &&.
-        if (bPart & bTempName)
+        if (bPart && bTempName)
         {
             foreach (var info in lstWriteInfo)
             {
